@@ -21,6 +21,7 @@ using Plugin.Multilingual;
 using System.Globalization;
 using Rg.Plugins.Popup.Services;
 using XF.Material.Forms.UI;
+using PermissionStatus = Plugin.Permissions.Abstractions.PermissionStatus;
 
 namespace navtaginstallv2
 {

@@ -1,0 +1,52 @@
+// Stand-in for the ZXing.Net.Mobile.Forms package and the phone's camera: a moment after the page
+// appears, the camera's frame (NAVTAG_CAMERA, a binary greyscale PGM image) is decoded with
+// ZXing.Net and OnScanResult is raised once. With no frame or no code the page says so and stays.
+using System;
+using System.IO;
+using System.Text;
+using Xamarin.Forms;
+using ZXing;
+
+namespace ZXing.Net.Mobile.Forms
+{
+    public class ZXingScannerPage : ContentPage
+    {
+        readonly Label status = new Label();
+
+        public ZXingScannerPage() => Content = status;
+
+        public event Action<Result> OnScanResult;
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            Device.StartTimer(TimeSpan.FromMilliseconds(300), () =>
+            {
+                var path = Environment.GetEnvironmentVariable("NAVTAG_CAMERA");
+                var result = File.Exists(path) ? Decode(File.ReadAllBytes(path)) : null;
+                if (result != null) OnScanResult?.Invoke(result);
+                else status.Text = File.Exists(path) ? "no code found" : "no camera frame";
+                return false;
+            });
+        }
+
+        static Result Decode(byte[] pgm)
+        {
+            int pos = 0;
+            string Next()
+            {
+                while (char.IsWhiteSpace((char)pgm[pos])) pos++;
+                int start = pos;
+                while (!char.IsWhiteSpace((char)pgm[pos])) pos++;
+                return Encoding.ASCII.GetString(pgm, start, pos - start);
+            }
+            if (Next() != "P5") return null;
+            int width = int.Parse(Next()), height = int.Parse(Next());
+            Next();
+            var pixels = new byte[width * height];
+            Array.Copy(pgm, pos + 1, pixels, 0, pixels.Length);
+            var source = new RGBLuminanceSource(pixels, width, height, RGBLuminanceSource.BitmapFormat.Gray8);
+            return new BarcodeReaderGeneric().Decode(source);
+        }
+    }
+}
