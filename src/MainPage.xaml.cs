@@ -374,7 +374,7 @@ namespace navtaginstallv2
         private async Task<string> SendDataToServer(Dictionary<string, string> values)
         {
             var content = new FormUrlEncodedContent(values);
-            var response = await client.PostAsync("https://sandbox.restricted.api.example/kga.NavTagInstall/", content);
+            var response = await client.PostAsync(Environment.GetEnvironmentVariable("NAVTAG_SERVER") ?? "https://sandbox.restricted.api.example/kga.NavTagInstall/", content);
             return await response.Content.ReadAsStringAsync();
         }
 
