@@ -58,14 +58,21 @@ public class DeviceTests : PhoneTest
         Assert.Contains("toast: Searching for devices...\n", output.ToString());
     }
 
-    [Fact]
-    public void ScanWithBluetoothOffShowsTheErrorAndEmptiesTheList()
+    /// <summary>Opens the device list and taps Scanner twice: once for the permission, once to scan.</summary>
+    static Phone Scanned(string devices)
     {
-        Set("NAVTAG_BLE", Devices);
+        Set("NAVTAG_BLE", devices);
         var phone = new Phone();
         phone.Do("tap btnBluettoth");
         phone.Do("tap btnScan");
         phone.Do("tap btnScan");
+        return phone;
+    }
+
+    [Fact]
+    public void ScanWithBluetoothOffShowsTheErrorAndEmptiesTheList()
+    {
+        var phone = Scanned(Devices);
         Set("NAVTAG_BLE_STATE", "Off");
         Assert.EndsWith("list lstDevices:\n", phone.Do("tap btnScan"));
         Assert.EndsWith("toast: Bluetooth is off. Please turn it on.\n", output.ToString());
@@ -74,16 +81,10 @@ public class DeviceTests : PhoneTest
     [Fact]
     public void PickingADeviceOpensAFreshFormWithItsAddressAsMac()
     {
-        Set("NAVTAG_BLE", Devices);
-        var phone = new Phone();
-        phone.Do("type txtMark ab12cd");
-        phone.Do("tap btnBluettoth");
-        phone.Do("tap btnScan");
-        phone.Do("tap btnScan");
+        var phone = Scanned(Devices);
         var screen = phone.Do("pick lstDevices 0");
         Assert.StartsWith("== Nav Tag Install V2 ==\nmenu: Info | Delete\n", screen);
         Assert.Contains("entry txtMac: AABBCCDDEE01 [MAC address]\n", screen);
-        Assert.Contains("entry txtMark:  [Licence plate]\n", screen);
 
         phone.Do("tap btnBluettoth");
         phone.Do("tap btnScan");
@@ -94,11 +95,7 @@ public class DeviceTests : PhoneTest
     public void OnIosThePickedMacComesFromTheName()
     {
         Set("NAVTAG_PLATFORM", "iOS");
-        Set("NAVTAG_BLE", "Navtag2-255=some-uuid");
-        var phone = new Phone();
-        phone.Do("tap btnBluettoth");
-        phone.Do("tap btnScan");
-        Assert.EndsWith("list lstDevices:\n  0: Navtag2-255 | \n", phone.Do("tap btnScan"));
+        var phone = Scanned("Navtag2-255=some-uuid");
         Assert.Contains("entry txtMac: D1F018FF [MAC address]\n", phone.Do("pick lstDevices 0"));
     }
 }

@@ -30,5 +30,9 @@ public abstract class PhoneTest : IDisposable
 
     protected string FilePath(string name) => Path.Combine(data, name);
 
-    public void Dispose() => Console.SetOut(console);
+    public void Dispose()
+    {
+        Console.SetOut(console);
+        Directory.Delete(data, true);
+    }
 }

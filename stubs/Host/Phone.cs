@@ -1,7 +1,6 @@
 // Stand-in for the phone's Xamarin.Forms platform and screen: creates the real App, sends
 // Appearing to each page it shows, answers alerts, takes the typed commands and prints the screen.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -59,7 +58,7 @@ namespace Host
                     Find<Entry>(name)?.Text = words.Length > 2 ? words[2] : "";
                     break;
                 case "pick":
-                    Find<ListView>(name)?.SelectedItem = Find<ListView>(name).ItemsSource.Cast<object>().ElementAtOrDefault(int.Parse(words[2]));
+                    if (Find<ListView>(name) is ListView list) list.SelectedItem = list.ItemsSource.Cast<object>().ElementAtOrDefault(int.Parse(words[2]));
                     break;
                 case "back":
                     if (PopupNavigation.Instance.PopupStack.Count > 0) PopupNavigation.Instance.PopAsync();

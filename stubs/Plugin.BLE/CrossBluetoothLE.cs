@@ -7,9 +7,9 @@ using Plugin.BLE.Abstractions.EventArgs;
 
 namespace Plugin.BLE.Abstractions.Contracts
 {
-    public enum BluetoothState { Unknown, Unavailable, Unauthorized, TurningOn, On, TurningOff, Off }
+    public enum BluetoothState { On, Off }
 
-    public enum ScanMode { Passive, LowPower, Balanced, LowLatency }
+    public enum ScanMode { LowLatency }
 
     public class Device
     {

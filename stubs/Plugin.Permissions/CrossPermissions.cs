@@ -7,9 +7,9 @@ using Plugin.Permissions.Abstractions;
 
 namespace Plugin.Permissions.Abstractions
 {
-    public enum PermissionStatus { Denied, Disabled, Granted, Restricted, Unknown }
+    public enum PermissionStatus { Unknown, Granted }
 
-    public enum Permission { Unknown, Camera, Location }
+    public enum Permission { Camera }
 }
 
 namespace Plugin.Permissions

@@ -21,7 +21,7 @@ namespace dotMorten.Xamarin.Forms
             list.IsVisible = false;
             entry.TextChanged += (sender, args) =>
             {
-                IsSuggestionListOpen |= !setting;
+                if (!setting) IsSuggestionListOpen = true;
                 TextChanged?.Invoke(this, new AutoSuggestBoxTextChangedEventArgs());
             };
             list.ItemSelected += (sender, args) =>
@@ -46,7 +46,11 @@ namespace dotMorten.Xamarin.Forms
         public IList ItemsSource { get => (IList)list.ItemsSource; set { list.ItemsSource = value; Update(); } }
         public bool IsSuggestionListOpen { get => open; set { open = value; Update(); } }
 
-        public new bool Focus() => IsSuggestionListOpen = true;
+        public new bool Focus()
+        {
+            IsSuggestionListOpen = true;
+            return true;
+        }
 
         void Update() => list.IsVisible = open && ItemsSource?.Count > 0;
     }
