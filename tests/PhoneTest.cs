@@ -20,7 +20,7 @@ public abstract class PhoneTest : IDisposable
         Console.SetOut(output);
     }
 
-    protected string PropertiesPath => Path.Combine(data, "properties.json");
+    protected string PropertiesPath => FilePath("properties.json");
 
     protected JObject Stored => JObject.Parse(File.ReadAllText(PropertiesPath));
 
