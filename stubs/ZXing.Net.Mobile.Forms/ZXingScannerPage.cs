@@ -23,9 +23,9 @@ namespace ZXing.Net.Mobile.Forms
             Device.StartTimer(TimeSpan.FromMilliseconds(300), () =>
             {
                 var path = Environment.GetEnvironmentVariable("NAVTAG_CAMERA");
-                var result = File.Exists(path) ? Decode(File.ReadAllBytes(path)) : null;
-                if (result != null) OnScanResult?.Invoke(result);
-                else status.Text = File.Exists(path) ? "no code found" : "no camera frame";
+                if (!File.Exists(path)) status.Text = "no camera frame";
+                else if (Decode(File.ReadAllBytes(path)) is Result result) OnScanResult?.Invoke(result);
+                else status.Text = "no code found";
                 return false;
             });
         }
