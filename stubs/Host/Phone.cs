@@ -76,25 +76,30 @@ namespace Host
         }
 
         T Find<T>(string name) where T : Element =>
-            Walk(Top, null).Where(e => e.Name == name).Select(e => e.Element).OfType<T>().FirstOrDefault();
+            Walk(Top).Where(e => e.Name == name).Select(e => e.Element).OfType<T>().FirstOrDefault();
 
         /// <summary>The visible elements in page order, each with its x:Name or that of the named view it is in.</summary>
-        IEnumerable<(string Name, Element Element)> Walk(Element element, string name)
+        static IEnumerable<(string Name, Element Element)> Walk(Element root)
         {
-            name = Top.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance)
-                .FirstOrDefault(f => f.GetValue(Top) == element)?.Name ?? name;
-            yield return (name, element);
-            if (element is ListView) yield break;
-            foreach (var child in ((IElementController)element).LogicalChildren)
-                if (!(child is VisualElement visual) || visual.IsVisible)
-                    foreach (var inner in Walk(child, name)) yield return inner;
+            var fields = root.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance);
+            IEnumerable<(string Name, Element Element)> Visit(Element element, string name)
+            {
+                name = fields.FirstOrDefault(f => f.GetValue(root) == element)?.Name ?? name;
+                yield return (name, element);
+                if (element is ListView) yield break;
+                foreach (var child in ((IElementController)element).LogicalChildren)
+                    if (!(child is VisualElement visual) || visual.IsVisible)
+                        foreach (var inner in Visit(child, name)) yield return inner;
+            }
+            return Visit(root, null);
         }
 
         string Screen()
         {
-            var screen = new StringBuilder($"== {Top.Title} ==\n");
-            if (Top.ToolbarItems.Count > 0) screen.AppendLine("menu: " + string.Join(" | ", Top.ToolbarItems.Select(t => t.Text)));
-            foreach (var (name, element) in Walk(Top, null))
+            var page = Top;
+            var screen = new StringBuilder($"== {page.Title} ==\n");
+            if (page.ToolbarItems.Count > 0) screen.AppendLine("menu: " + string.Join(" | ", page.ToolbarItems.Select(t => t.Text)));
+            foreach (var (name, element) in Walk(page))
             {
                 var named = name == null ? "" : " " + name;
                 var off = element is VisualElement { IsEnabled: false } ? " (disabled)" : "";
@@ -120,7 +125,7 @@ namespace Host
             if (list.ItemTemplate == null) return row.ToString();
             var cell = (ViewCell)list.ItemTemplate.CreateContent();
             cell.BindingContext = row;
-            return string.Join(" | ", Walk(cell.View, null).Select(e => e.Element).OfType<Label>().Select(l => l.Text));
+            return string.Join(" | ", Walk(cell.View).Select(e => e.Element).OfType<Label>().Select(l => l.Text));
         }
     }
 }

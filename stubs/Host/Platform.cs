@@ -1,6 +1,7 @@
 // Stand-in for the phone's Xamarin.Forms platform services: one main thread, the thread that made
 // it, runs posted work, async continuations and timers; Run returns once none is left.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -14,7 +15,7 @@ namespace Host
     {
         static readonly double[] NamedSizes = { 14, 10, 12, 17, 22, 16, 14, 24, 16, 12 };
         readonly Thread thread = Thread.CurrentThread;
-        readonly System.Collections.Generic.Queue<Action> queue = new System.Collections.Generic.Queue<Action>();
+        readonly Queue<Action> queue = new Queue<Action>();
         int busy;
 
         public Platform(string runtimePlatform)
