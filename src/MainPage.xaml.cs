@@ -177,6 +177,7 @@ namespace navtaginstallv2
                     scan.OnScanResult += (result) =>
                     {
                         // Stop scanning
+                        scan.IsScanning = false;
                         Device.BeginInvokeOnMainThread(async () => 
                         {
                             await Navigation.PopAsync();
@@ -197,6 +198,7 @@ namespace navtaginstallv2
                 scan.OnScanResult += (result) =>
                 {
                     // Stop scanning
+                    scan.IsScanning = false;
                     Device.BeginInvokeOnMainThread(async () =>
                     {
                         await Navigation.PopAsync();
@@ -315,7 +317,7 @@ namespace navtaginstallv2
                                 { "kennzeichen", dto.kennzeichen},
                                 { "mandantenname", dto.mandantenname},
                                 { "bemerkungen", !string.IsNullOrEmpty(dto.bemerkungen) ? dto.bemerkungen : ""}, // optional
-                                { "zeit", DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss").Replace(".","/")},
+                                { "zeit", dto.zeit},
                                 { "Latitude", ""},
                                 { "Longitude", ""}
                             };
@@ -329,6 +331,10 @@ namespace navtaginstallv2
                             else
                             {
                                 listMacsTempCorrect.Add(dto);
+                                // An accepted record leaves the stored queue at once, so a later failure
+                                // in this send cannot post it twice.
+                                Application.Current.Properties["data_send"] = JsonConvert.SerializeObject(listMacs.FindAll(m => !listMacsTempCorrect.Contains(m)));
+                                await Application.Current.SavePropertiesAsync();
                             }
                         }
 

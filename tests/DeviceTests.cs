@@ -95,7 +95,13 @@ public class DeviceTests : PhoneTest
     public void OnIosThePickedMacComesFromTheName()
     {
         Set("NAVTAG_PLATFORM", "iOS");
-        var phone = Scanned("Navtag2-255=some-uuid");
+        var phone = Scanned("Navtag2-255=a;navtag2-16=b;Navtag2-x=c");
         Assert.Contains("entry txtMac: D1F018FF [MAC address]\n", phone.Do("pick lstDevices 0"));
+        foreach (var (index, mac) in new[] { (1, "D1F01810"), (2, "") })
+        {
+            phone.Do("tap btnBluettoth");
+            phone.Do("tap btnScan");
+            Assert.Contains($"entry txtMac: {mac} [MAC address]\n", phone.Do($"pick lstDevices {index}"));
+        }
     }
 }

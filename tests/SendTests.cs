@@ -108,13 +108,17 @@ public class SendTests : PhoneTest, IClassFixture<ServerFixture>
         phone.Do("tap btnSend");
         Assert.Matches("^loading: Sending...\nloading: hidden\ntoast: Connection refused", output.ToString());
         Assert.Equal("AA:BB:CC:DD:EE:02", (string)Assert.Single(Queued)["mac"]);
+        var queued = Queued;
+        queued[0]["zeit"] = "2020/01/02 03:04:05";
+        var stored = Stored;
+        stored["data_send"] = queued.ToString();
+        Store(stored.ToString());
 
         Set("NAVTAG_SERVER", server.Url);
-        phone.Do("type txtMac AA:BB:CC:DD:EE:03");
-        phone.Do("tap btnSend");
+        Form("AA:BB:CC:DD:EE:03", "cd34ef").Do("tap btnSend");
         Assert.Contains("toast: Records sent: 2\n", output.ToString());
         var records = File.ReadAllText("records.txt");
-        Assert.Contains("mac=AA:BB:CC:DD:EE:02\t", records);
+        Assert.Contains("mac=AA:BB:CC:DD:EE:02\tmonteur=Hans\tkennzeichen=CD34EF\tmandantenname=Acme\tbemerkungen=front\tzeit=2020/01/02 03:04:05\t", records);
         Assert.Contains("mac=AA:BB:CC:DD:EE:03\t", records);
     }
 }

@@ -146,14 +146,12 @@ namespace navtaginstallv2.Bluetooth
                 // On iOS the address comes from the name: the decimal number after the first '-'
                 // is turned into upper-case hex and put after "D1F018", e.g. "Navtag2-255" gives
                 // "D1F018FF".
-                if (Regex.IsMatch(device.name, @"\bNavtag2\b"))
+                if (Regex.IsMatch(device.name, @"\bNavtag2\b", RegexOptions.IgnoreCase))
                 {
                     string[] valor = device.name.Split('-');
-                    if (valor.Length > 1)
+                    // A part after '-' that is not a whole number gives no address.
+                    if (valor.Length > 1 && int.TryParse(valor[1], out int val))
                     {
-                        // Throws if the part after '-' is not a whole number; nothing here catches
-                        // it.
-                        int val = Convert.ToInt32(valor[1].ToString());
                         string hex = val.ToString("X");
                         macAddress = "D1F018" + hex.ToUpper();
                     }

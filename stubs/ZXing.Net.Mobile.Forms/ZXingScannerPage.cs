@@ -1,6 +1,7 @@
 // Stand-in for the ZXing.Net.Mobile.Forms package and the phone's camera: a moment after the page
 // appears, the camera's frame (NAVTAG_CAMERA, a binary greyscale PGM image) is decoded with
 // ZXing.Net and OnScanResult is raised once. With no frame or no code the page says so and stays.
+// As it decodes one frame each time the page appears, setting IsScanning false leaves nothing to stop.
 using System;
 using System.IO;
 using System.Text;
@@ -16,6 +17,8 @@ namespace ZXing.Net.Mobile.Forms
         public ZXingScannerPage() => Content = status;
 
         public event Action<Result> OnScanResult;
+
+        public bool IsScanning { get; set; }
 
         protected override void OnAppearing()
         {
