@@ -42,17 +42,17 @@ namespace navtaginstallv2.Helpers
         public void showToastSuccess(int number)
         {
             // The number is appended directly to the localized text, with no separator added here.
-            ToastConfig toastConfigError = new ToastConfig(resmgr.Value.GetString("Successfully", ci) + number.ToString());
-            toastConfigError.SetDuration(3000);
-            toastConfigError.SetBackgroundColor(GreenColor);
-            UserDialogs.Instance.Toast(toastConfigError);
+            ToastConfig toastConfigSuccess = new ToastConfig(resmgr.Value.GetString("Successfully", ci) + number.ToString());
+            toastConfigSuccess.SetDuration(3000);
+            toastConfigSuccess.SetBackgroundColor(GreenColor);
+            UserDialogs.Instance.Toast(toastConfigSuccess);
         }
         public void showToastSuccess(string message)
         {
-            ToastConfig toastConfigError = new ToastConfig(message);
-            toastConfigError.SetDuration(3000);
-            toastConfigError.SetBackgroundColor(GreenColor);
-            UserDialogs.Instance.Toast(toastConfigError);
+            ToastConfig toastConfigSuccess = new ToastConfig(message);
+            toastConfigSuccess.SetDuration(3000);
+            toastConfigSuccess.SetBackgroundColor(GreenColor);
+            UserDialogs.Instance.Toast(toastConfigSuccess);
         }
 
     }
