@@ -42,7 +42,7 @@ namespace navtaginstallv2
         /// Localised messages are looked up from this resource set using the culture current when
         /// the page was built.
         /// </summary>
-        static readonly Lazy<ResourceManager> resmgr = new Lazy<ResourceManager>(() => new ResourceManager("navtaginstallv2.AppResources", typeof(MultilingualSample.Droid.Helpers.TranslateExtension).Assembly));
+        static readonly Lazy<ResourceManager> resmgr = new Lazy<ResourceManager>(() => new ResourceManager(ResourceId, typeof(MultilingualSample.Droid.Helpers.TranslateExtension).Assembly));
         private CultureInfo ci = CrossMultilingual.Current.CurrentCultureInfo;
         private const string ResourceId = "navtaginstallv2.AppResources";
         public MainPage()
@@ -450,13 +450,11 @@ namespace navtaginstallv2
         /// </summary>
         private void TxtNames_TextChanged(object sender, AutoSuggestBoxTextChangedEventArgs e)
         {
-            var currentText = (AutoSuggestBox)sender;
             txtNames.ItemsSource = names;
         }
 
         private void TxtClient_TextChanged(object sender, AutoSuggestBoxTextChangedEventArgs e)
         {
-            var currentText = (AutoSuggestBox)sender;
             txtClient.ItemsSource = clients;
         }
 
