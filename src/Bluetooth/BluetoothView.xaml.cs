@@ -120,7 +120,7 @@ namespace navtaginstallv2.Bluetooth
             }
             catch (Exception ex)
             {
-                utils.showToastError(ex.Message.ToString());
+                utils.showToastError(ex.Message);
             }
         }
 
@@ -132,7 +132,7 @@ namespace navtaginstallv2.Bluetooth
             if (device.mac != null)
             {
                 // Colons are removed, e.g. "AA:BB:CC" becomes "AABBCC".
-                macAddress = device.mac.ToString().Replace(":", "");
+                macAddress = device.mac.Replace(":", "");
             }
             
             // A text containing "<" is not taken as an address, so the address is cleared.
